@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Reflection;
+
+namespace PhantomMvvmToolkit
+{
+    /// <summary>
+    /// Registers an object, and unless onlyRootObject is set each direct public property value that
+    /// is a phantom command or notifier, recursively. Events are held until Dispose. There is no
+    /// guard against reference cycles between properties.
+    /// </summary>
+    public class DelayEvents : IDisposable
+    {
+        internal static readonly List<DelayEvents> InDelay = new List<DelayEvents>();
+
+        public ReadOnlyCollection<string> CurrentDelayedNotifyPropertyChangedEvents
+        { get { return new ReadOnlyCollection<string>(InternalCurrentDelayedEvents); } }
+
+        public EventArgs CurrentDelayedCommandEvent { get; internal set; }
+
+        internal DelayEvents(object notifyChanged, bool onlyRootObject)
+        {
+            // Registered before any property is read, so events raised by the getters are already
+            // held.
+            InDelay.Add(this);
+
+            if (notifyChanged is IPhantomCommand)
+                Command = (IPhantomCommand) notifyChanged;
+
+            if (notifyChanged is IPhantomNotifyPropertyChanged)
+            {
+                InternalCurrentDelayedEvents = new List<string>();
+                NotifyProperty = (IPhantomNotifyPropertyChanged)notifyChanged;
+            }
+
+            Children = new List<DelayEvents>();
+            if (!onlyRootObject)
+            {
+                var type = notifyChanged.GetType();
+
+                if (!type.IsByRef)
+                {
+                    foreach (PropertyInfo info in type.GetProperties())
+                    {
+                        // Calls every public property getter. An indexed property or a getter that
+                        // throws makes the constructor throw, with this object already registered.
+                        var tempProperty = info.GetValue(notifyChanged, null);
+
+                        if (tempProperty != null)
+                        {
+                            if ((tempProperty is IPhantomCommand || tempProperty is IPhantomNotifyPropertyChanged))
+                            {
+                                Children.Add(new DelayEvents(tempProperty, false));
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Null unless the object is an IPhantomNotifyPropertyChanged, in which case AddEvent
+        /// records nothing.
+        /// </summary>
+        internal List<String> InternalCurrentDelayedEvents { get; set; }
+
+        internal IPhantomCommand Command { get; private set; }
+        internal IPhantomNotifyPropertyChanged NotifyProperty { get; private set; }
+
+        private List<DelayEvents> Children { get; set; }
+
+        public void Dispose()
+        {
+            // Removed first so the replayed events below go straight out rather than being
+            // captured again.
+            InDelay.Remove(this);
+
+            if (NotifyProperty != null)
+                foreach (string args in InternalCurrentDelayedEvents)
+                {
+                    NotifyProperty.OnPropertyChanged(args);
+                }
+
+            if (Command != null)
+            {
+                // A command in delay always raises one CanExecuteChanged on Dispose, even if
+                // nothing was recorded.
+                if (CurrentDelayedCommandEvent == null)
+                    CurrentDelayedCommandEvent = EventArgs.Empty;
+
+                Command.InvokeCanExecuteChanged(CurrentDelayedCommandEvent);
+            }
+
+            foreach (DelayEvents child in Children)
+                child.Dispose();
+        }
+
+        internal void AddEvent(string propertyName)
+        {
+            if (InternalCurrentDelayedEvents != null)
+            {
+                // Keeps each name once, ordered by its latest change. For example, A, B, A replays
+                // as B, A.
+                if (InternalCurrentDelayedEvents.Contains(propertyName))
+                    InternalCurrentDelayedEvents.Remove(propertyName);
+
+                InternalCurrentDelayedEvents.Add(propertyName);
+            }
+        }
+    }
+}
