@@ -131,48 +131,48 @@ namespace PhantomMvvmToolkitTester
         }
 
         /// <summary>
-        /// The one-argument overloads use ChangedEventType.All; the others choose UIThread,
-        /// BackgroundThread or SyncCall routing.
+        /// The one-argument overloads use ChangedEventType.Normal; the others choose CrossThreadSafe,
+        /// IgnoreDelay or Normal routing.
         /// </summary>
         public void ExtensionOverrides()
         {
-            #region ExtensionOverrides for IPhantomCommand (ChangedEventType.All, sync call)
+            #region ExtensionOverrides for IPhantomCommand (ChangedEventType.Normal, sync call)
 
-            // default - "All" event types - sync call
+            // default - "Normal" event type - sync call
             this.OnCanExecuteChanged();
 
-            // default - "All" event types - sync call
+            // default - "Normal" event type - sync call
             this.OnPropertyChanged("PropertyName");
 
             #endregion
 
-            #region ExtensionOverrides for IPhantomCommand (ChangedEventType.UIThread, sync call)
+            #region ExtensionOverrides for IPhantomCommand (ChangedEventType.CrossThreadSafe, sync call)
 
-            // "UIThread" event type - sync call
-            this.OnCanExecuteChanged(ChangedEventType.UIThread);
+            // "CrossThreadSafe" event type - sync call
+            this.OnCanExecuteChanged(ChangedEventType.CrossThreadSafe);
 
-            // "UIThread" event type - sync call
-            this.OnPropertyChanged("PropertyName", ChangedEventType.UIThread);
+            // "CrossThreadSafe" event type - sync call
+            this.OnPropertyChanged("PropertyName", ChangedEventType.CrossThreadSafe);
 
             #endregion
 
-            #region ExtensionOverrides for IPhantomCommand (ChangedEventType.BackgroundThread, sync call)
+            #region ExtensionOverrides for IPhantomCommand (ChangedEventType.IgnoreDelay, sync call)
 
-            // "BackgroundThread" event type - sync call
-            this.OnCanExecuteChanged(ChangedEventType.BackgroundThread);
+            // "IgnoreDelay" event type - sync call
+            this.OnCanExecuteChanged(ChangedEventType.IgnoreDelay);
             
-            // "BackgroundThread" event type - sync call
-            this.OnPropertyChanged("PropertyName", ChangedEventType.BackgroundThread);
+            // "IgnoreDelay" event type - sync call
+            this.OnPropertyChanged("PropertyName", ChangedEventType.IgnoreDelay);
 
             #endregion
 
-            #region ExtensionOverrides for IPhantomCommand (ChangedEventType.SyncCall, sync call)
+            #region ExtensionOverrides for IPhantomCommand (ChangedEventType.Normal, sync call)
 
-            // "SyncCall" event type - sync call
-            this.OnCanExecuteChanged(ChangedEventType.SyncCall);
+            // "Normal" event type - sync call
+            this.OnCanExecuteChanged(ChangedEventType.Normal);
 
-            // "SyncCall" event type - sync call
-            this.OnPropertyChanged("PropertyName", ChangedEventType.SyncCall);
+            // "Normal" event type - sync call
+            this.OnPropertyChanged("PropertyName", ChangedEventType.Normal);
 
             #endregion
         }

@@ -278,9 +278,9 @@ namespace PhantomMvvmToolkitTester
                 {
                     _currentDelaySetting = value;
 
-                    // Raised with BackgroundThread because Execute can run while a delay is
+                    // Raised with IgnoreDelay because Execute can run while a delay is
                     // active, and this status report should still reach the screen.
-                    this.OnPropertyChanged("CurrentDelaySetting", ChangedEventType.BackgroundThread);
+                    this.OnPropertyChanged("CurrentDelaySetting", ChangedEventType.IgnoreDelay);
                 }
             }
         }
@@ -419,7 +419,7 @@ namespace PhantomMvvmToolkitTester
             }
 
             // Runs after every action so buttons re-query CanExecute after a delay starts or ends.
-            this.OnCanExecuteChanged(ChangedEventType.BackgroundThread);
+            this.OnCanExecuteChanged(ChangedEventType.IgnoreDelay);
         }
 
         #endregion
