@@ -36,9 +36,8 @@ namespace PhantomMvvmToolkit.Converter
         /// </summary>
         private static SolidColorBrush BuildSolidColorBrush(byte a, byte r, byte b, byte g)
         {
-            // The key joins decimal numbers with no separator, so different colours can collide.
-            // For example, a=255, b=1, g=11, r=1 and a=255, b=11, g=1, r=1 both give "2551111".
-            var key = string.Format("{0}{1}{2}{3}", a, b, g, r);
+            // The numbers are joined with a separator, so each colour has its own key.
+            var key = string.Format("{0},{1},{2},{3}", a, b, g, r);
 
             if (!BuiltBrushes.ContainsKey(key))
                 BuiltBrushes.Add(key, new SolidColorBrush(new Color{A = a, B = b, G = g, R = r}));
@@ -124,20 +123,19 @@ namespace PhantomMvvmToolkit.Converter
 
                     byte a = 255;
                     byte r, b, g;
-                    // The pairs are read in r, b, g order, so a "#RRGGBB" string has its second
-                    // pair taken as blue and its third as green.
+                    // The pairs are read in r, g, b order after the optional alpha.
                     if (colorValues.Length == 3)
                     {
                         r = colorValues[0];
-                        b = colorValues[1];
-                        g = colorValues[2];
+                        g = colorValues[1];
+                        b = colorValues[2];
                     }
                     else
                     {
                         a = colorValues[0];
                         r = colorValues[1];
-                        b = colorValues[2];
-                        g = colorValues[3];
+                        g = colorValues[2];
+                        b = colorValues[3];
                     }
 
                     return BuildSolidColorBrush(a, r, b, g);
@@ -153,8 +151,8 @@ namespace PhantomMvvmToolkit.Converter
                     try
                     {
                         r = byte.Parse(colors[0]);
-                        b = byte.Parse(colors[1]);
-                        g = byte.Parse(colors[2]);
+                        g = byte.Parse(colors[1]);
+                        b = byte.Parse(colors[2]);
                     }
                     catch (Exception)
                     {
@@ -174,8 +172,8 @@ namespace PhantomMvvmToolkit.Converter
                     try
                     {
                         r = byte.Parse(colors[0]);
-                        b = byte.Parse(colors[1]);
-                        g = byte.Parse(colors[2]);
+                        g = byte.Parse(colors[1]);
+                        b = byte.Parse(colors[2]);
                         a = byte.Parse(colors[3]);
                     }
                     catch (Exception)
