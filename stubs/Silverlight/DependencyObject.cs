@@ -27,14 +27,12 @@ namespace System.Windows
 
     public sealed class DependencyPropertyChangedEventArgs
     {
-        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
+        internal DependencyPropertyChangedEventArgs(object oldValue, object newValue)
         {
-            Property = property;
             OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public DependencyProperty Property { get; private set; }
         public object OldValue { get; private set; }
         public object NewValue { get; private set; }
     }
@@ -96,7 +94,7 @@ namespace System.Windows
             _values[dp] = value;
 
             if (!Equals(oldValue, value) && dp.Metadata.Callback != null)
-                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs(dp, oldValue, value));
+                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs(oldValue, value));
         }
 
         internal bool HasLocalValue(DependencyProperty dp)

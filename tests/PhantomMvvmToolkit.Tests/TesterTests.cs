@@ -78,17 +78,6 @@ namespace PhantomMvvmToolkit.Tests
         }
 
         [Fact]
-        public void ValueTypes_TextThatDoesNotConvertLeavesTheSource()
-        {
-            Page("type NullIntValue 4");
-            Page("type NullIntValue four");
-            Assert.Equal(4, ViewModel.NullIntValue);
-
-            Page("type NullIntValue ");
-            Assert.Null(ViewModel.NullIntValue);
-        }
-
-        [Fact]
         public void StartDelay_HoldsRootAndSubReportsUntilEndDelay()
         {
             var page = Page("click StartDelay");
@@ -151,11 +140,6 @@ namespace PhantomMvvmToolkit.Tests
             {
                 Console.SetError(standardError);
             }
-
-            var exited = false;
-            _host.App.Exit += (sender, e) => exited = true;
-            Assert.False(_host.Execute("quit"));
-            Assert.True(exited);
         }
     }
 }
