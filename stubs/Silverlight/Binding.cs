@@ -87,7 +87,8 @@ namespace System.Windows.Data
             var resolved = value != null;
             foreach (var name in _names)
             {
-                if (value == null || value.GetType().GetProperty(name) == null)
+                var property = value == null ? null : value.GetType().GetProperty(name);
+                if (property == null)
                 {
                     resolved = false;
                     _leafProperty = null;
@@ -102,8 +103,8 @@ namespace System.Windows.Data
                 }
 
                 _leafOwner = value;
-                _leafProperty = value.GetType().GetProperty(name);
-                value = _leafProperty.GetValue(value, null);
+                _leafProperty = property;
+                value = property.GetValue(value, null);
             }
 
             if (!resolved)
