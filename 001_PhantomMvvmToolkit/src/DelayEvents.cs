@@ -8,8 +8,8 @@ namespace PhantomMvvmToolkit
 {
     /// <summary>
     /// Registers an object, and unless onlyRootObject is set each direct public property value that
-    /// is a phantom command or notifier, recursively. Events are held until Dispose. There is no
-    /// guard against reference cycles between properties.
+    /// is a phantom command or notifier, recursively. Events are held until Dispose. An object
+    /// already delayed, such as a parent that a child refers back to, is not entered again.
     /// </summary>
     public class DelayEvents : IDisposable
     {
@@ -24,7 +24,8 @@ namespace PhantomMvvmToolkit
         {
             // Registered before any property is read, so events raised by the getters are already
             // held.
-            InDelay.Add(this);
+            lock (InDelay)
+                InDelay.Add(this);
 
             if (notifyChanged is IPhantomCommand)
                 Command = (IPhantomCommand) notifyChanged;
@@ -42,19 +43,29 @@ namespace PhantomMvvmToolkit
 
                 if (!type.IsByRef)
                 {
-                    foreach (PropertyInfo info in type.GetProperties())
+                    try
                     {
-                        // Calls every public property getter. An indexed property or a getter that
-                        // throws makes the constructor throw, with this object already registered.
-                        var tempProperty = info.GetValue(notifyChanged, null);
-
-                        if (tempProperty != null)
+                        // Indexers and write-only properties have no value to read and are skipped.
+                        foreach (PropertyInfo info in type.GetProperties().Where(x => x.CanRead && x.GetIndexParameters().Length == 0))
                         {
-                            if ((tempProperty is IPhantomCommand || tempProperty is IPhantomNotifyPropertyChanged))
+                            // Calls every other public property getter. A getter that throws ends
+                            // this delay, releasing what it held, then the caller sees it.
+                            var tempProperty = info.GetValue(notifyChanged, null);
+
+                            if (tempProperty != null)
                             {
-                                Children.Add(new DelayEvents(tempProperty, false));
+                                if ((tempProperty is IPhantomCommand || tempProperty is IPhantomNotifyPropertyChanged) &&
+                                    InDelay.Count(x => x.Command == tempProperty || x.NotifyProperty == tempProperty) == 0)
+                                {
+                                    Children.Add(new DelayEvents(tempProperty, false));
+                                }
                             }
                         }
+                    }
+                    catch
+                    {
+                        Dispose();
+                        throw;
                     }
                 }
             }
@@ -75,7 +86,8 @@ namespace PhantomMvvmToolkit
         {
             // Removed first so the replayed events below go straight out rather than being
             // captured again.
-            InDelay.Remove(this);
+            lock (InDelay)
+                InDelay.Remove(this);
 
             if (NotifyProperty != null)
                 foreach (string args in InternalCurrentDelayedEvents)

@@ -46,7 +46,10 @@ namespace PhantomMvvmToolkit
         public static void OnCanExecuteChanged(this IPhantomCommand command, EventArgs e, ChangedEventType changeType)
         {
             // A pending delay wins unless IgnoreDelay is passed. Only the latest EventArgs is
-            // kept, and it is raised once when the delay is disposed.
+            // kept, and it is raised once when the delay is disposed. Both lists are locked, always
+            // in this order, as other threads add and remove scopes.
+            lock (DelayEvents.InDelay)
+            lock (ThreadSafeEvents.InThreadSafe)
             if (changeType != ChangedEventType.IgnoreDelay &&
                 DelayEvents.InDelay.Count(x => x.Command == command) > 0)
             {
@@ -109,6 +112,7 @@ namespace PhantomMvvmToolkit
             // delay for both. The onlyRootObject value is ignored when one is reused.
             DelayEvents returnValue;
 
+            lock (DelayEvents.InDelay)
             if (DelayEvents.InDelay.Count(x => x.Command == command) > 0)
                 returnValue = DelayEvents.InDelay.First(x => x.Command == command);
             else
@@ -152,6 +156,8 @@ namespace PhantomMvvmToolkit
             // in that case.
             ThreadSafeEvents returnValue;
 
+            lock (DelayEvents.InDelay)
+            lock (ThreadSafeEvents.InThreadSafe)
             if (ThreadSafeEvents.InThreadSafe.Count(x => x.SafeObject == command) > 0)
                 returnValue = ThreadSafeEvents.InThreadSafe.First(x => x.SafeObject == command);
             else

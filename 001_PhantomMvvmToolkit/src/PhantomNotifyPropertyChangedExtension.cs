@@ -28,7 +28,10 @@ namespace PhantomMvvmToolkit
         public static void OnPropertyChanged(this IPhantomNotifyPropertyChanged notifyChanged, string propertyName, ChangedEventType changeType)
         {
             // A delay registered for this object wins over every type except IgnoreDelay, so even
-            // a CrossThreadSafe event is queued on the delay rather than dispatched.
+            // a CrossThreadSafe event is queued on the delay rather than dispatched. Both lists are
+            // locked, always in this order, as other threads add and remove scopes.
+            lock (DelayEvents.InDelay)
+            lock (ThreadSafeEvents.InThreadSafe)
             if (changeType != ChangedEventType.IgnoreDelay && DelayEvents.InDelay.Count(x => x.NotifyProperty == notifyChanged) > 0)
             {
                 // First is safe here because the Count check above proved a match exists; if the
@@ -73,6 +76,7 @@ namespace PhantomMvvmToolkit
         {
             // Reuses an existing delay for the same object instead of stacking a second one, so
             // onlyRootObject is ignored when one already exists.
+            lock (DelayEvents.InDelay)
             return DelayEvents.InDelay.Count(x => x.NotifyProperty == notifyChanged) > 0
                        ? DelayEvents.InDelay.First(x => x.NotifyProperty == notifyChanged)
                        : new DelayEvents(notifyChanged, onlyRootObject);
@@ -92,6 +96,8 @@ namespace PhantomMvvmToolkit
         {
             // Same reuse rule as for delays: an existing scope is returned and the new
             // onlyRootObject value has no effect.
+            lock (DelayEvents.InDelay)
+            lock (ThreadSafeEvents.InThreadSafe)
             return ThreadSafeEvents.InThreadSafe.Count(x => x.SafeObject == notifyChanged) > 0
                        ? ThreadSafeEvents.InThreadSafe.First(x => x.SafeObject == notifyChanged)
                        : new ThreadSafeEvents(notifyChanged, onlyRootObject);
@@ -113,27 +119,39 @@ namespace PhantomMvvmToolkit
         {
             // The scope is active from construction until Dispose, even if the caller never uses
             // the returned object.
-            InThreadSafe.Add(this);
+            lock (InThreadSafe)
+                InThreadSafe.Add(this);
             Children = new System.Collections.Generic.List<ThreadSafeEvents>();
             SafeObject = notifyChanged;
             if (!onlyRootObject)
             {
-                System.Type type = notifyChanged.GetType();
-                foreach (PropertyInfo item in type.GetProperties())
+                try
                 {
-                    // Reads every public property, so any getter with side effects or that throws
-                    // runs here.
-                    object value = item.GetValue(notifyChanged, null);
-                    // Because && binds tighter than ||, the null test only guards the
-                    // IPhantomCommand case; null fails the second is-test anyway, so nulls are
-                    // still skipped.
-                    if (value != null && value is IPhantomCommand || value is IPhantomNotifyPropertyChanged)
+                    System.Type type = notifyChanged.GetType();
+                    // Indexers and write-only properties have no value to read and are skipped.
+                    foreach (PropertyInfo item in type.GetProperties().Where(x => x.CanRead && x.GetIndexParameters().Length == 0))
                     {
-                        // Children always recurse with onlyRootObject false, so the whole
-                        // reachable graph is walked; an object graph that refers back to itself
-                        // keeps recursing.
-                        Children.Add(new ThreadSafeEvents(value, false));
+                        // Reads every other public property, so any getter with side effects or
+                        // that throws runs here.
+                        object value = item.GetValue(notifyChanged, null);
+                        // Because && binds tighter than ||, the null test only guards the
+                        // IPhantomCommand case; null fails the second is-test anyway, so nulls are
+                        // still skipped.
+                        if ((value != null && value is IPhantomCommand || value is IPhantomNotifyPropertyChanged) &&
+                            InThreadSafe.Count(x => x.SafeObject == value) == 0)
+                        {
+                            // Children always recurse with onlyRootObject false, so the whole
+                            // reachable graph is walked; an object already in a scope, such as a
+                            // parent that a child refers back to, is not entered again.
+                            Children.Add(new ThreadSafeEvents(value, false));
+                        }
                     }
+                }
+                catch
+                {
+                    // A getter that throws ends the scope it was building, then the caller sees it.
+                    Dispose();
+                    throw;
                 }
             }
         }
@@ -168,7 +186,7 @@ namespace PhantomMvvmToolkit
         }
 
         /// <summary>
-        /// Shared static list with no locking, read from whatever thread raises events.
+        /// Shared static list, read from whatever thread raises events; every use locks it.
         /// </summary>
         internal static readonly System.Collections.Generic.List<ThreadSafeEvents> InThreadSafe = new System.Collections.Generic.List<ThreadSafeEvents>();
 
@@ -190,7 +208,8 @@ namespace PhantomMvvmToolkit
         public void Dispose()
         {
             // Removes only this instance; children are removed through their own Dispose below.
-            InThreadSafe.Remove(this);
+            lock (InThreadSafe)
+                InThreadSafe.Remove(this);
             foreach (ThreadSafeEvents item in Children)
             {
                 item.Dispose();

@@ -73,7 +73,7 @@ namespace PhantomMvvmToolkit.Tests
             Assert.Equal(true, converter.ConvertBack(0f, typeof(bool), "inverse", Culture));
             Assert.Equal(0.5f, converter.ConvertBack(0.5f, typeof(double?), null, Culture));
             Assert.Equal("0.5", converter.ConvertBack(0.5f, typeof(string), null, Culture));
-            Assert.Throws<InvalidCastException>(() => converter.ConvertBack(0.5d, typeof(double), null, Culture));
+            Assert.Equal(0.5f, converter.ConvertBack(0.5d, typeof(double), null, Culture));
             Assert.Throws<InvalidOperationException>(() => converter.ConvertBack(0.5f, typeof(Color), null, Culture));
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -109,6 +111,45 @@ namespace PhantomMvvmToolkit.Tests
             Assert.Equal(new[] { Thread.CurrentThread }, threads);
             _viewModel.String1 = "after";
             Assert.Equal("String1", _reports[2]);
+        }
+
+        private class Node : IPhantomNotifyPropertyChanged
+        {
+            public Node Parent { get; set; }
+            public Node Child { get; set; }
+            public bool Throw { get; set; }
+            public string this[string name] { get { return name; } }
+            public string Broken { get { if (Throw) throw new InvalidOperationException(); return null; } }
+
+            public event PropertyChangedEventHandler PropertyChanged;
+
+            public void InvokePropertyChanged(PropertyChangedEventArgs args)
+            {
+                PropertyChanged(this, args);
+            }
+        }
+
+        [Fact]
+        public void Scopes_WalkAGraphWithCyclesAndIndexersAndEndWhenAGetterThrows()
+        {
+            var parent = new Node();
+            parent.Child = new Node { Parent = parent };
+            parent.PropertyChanged += (sender, e) => _reports.Add(e.PropertyName);
+            parent.Child.PropertyChanged += (sender, e) => _reports.Add("Child." + e.PropertyName);
+
+            using (parent.ThreadSafeNotifyEvents())
+            using (parent.DelayNotifyEvents())
+                parent.Child.OnPropertyChanged("Parent");
+            Assert.Empty(_reports);
+            _ui.Run(TimeSpan.Zero);
+            Assert.Equal(new[] { "Child.Parent" }, _reports);
+
+            parent.Child.Throw = true;
+            Assert.Throws<TargetInvocationException>(() => parent.DelayNotifyEvents());
+            Assert.Throws<TargetInvocationException>(() => parent.ThreadSafeNotifyEvents());
+            parent.OnPropertyChanged("Child");
+            parent.Child.OnPropertyChanged("Broken");
+            Assert.Equal(new[] { "Child.Parent", "Child", "Child.Broken" }, _reports);
         }
 
         [Fact]

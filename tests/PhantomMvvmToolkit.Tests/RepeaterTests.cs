@@ -28,17 +28,20 @@ namespace PhantomMvvmToolkit.Tests
         public void Repeater_FollowsTheCollectionAndUnhooksAnOldOne()
         {
             var repeater = (Repeater)XamlReader.Load(string.Format(Xaml, "Orientation='Horizontal'>"));
-            var items = new ObservableCollection<string> { "a", "b" };
+            var items = new ObservableCollection<string> { "a", "b", "a" };
             repeater.DataContext = items;
 
             Assert.Equal(Orientation.Horizontal, ((StackPanel)repeater.Content).Orientation);
-            Assert.Equal(new[] { "a", "b" }, Shown(repeater));
+            Assert.Equal(new[] { "a", "b", "a" }, Shown(repeater));
 
+            items.RemoveAt(2);
+            Assert.Equal(new[] { "a", "b" }, Shown(repeater));
             items.Insert(1, "c");
             items.Remove("a");
             items[1] = "d";
             Assert.Equal(new[] { "c", "d" }, Shown(repeater));
-            Assert.Throws<ArgumentOutOfRangeException>(() => items.Move(0, 1));
+            items.Move(0, 1);
+            Assert.Equal(new[] { "d", "c" }, Shown(repeater));
 
             items.Clear();
             Assert.Empty(Shown(repeater));

@@ -148,9 +148,10 @@ namespace PhantomMvvmToolkit.Control
         }
 
         /// <summary>
-        /// Remove matches children by reference equality of DataContext against the old item. With
-        /// duplicate items, the first matching child is removed. Add inserts at NewStartingIndex,
-        /// so the source must report real indices.
+        /// Remove takes the child at OldStartingIndex, or, when the source reports none, the first
+        /// child whose DataContext equals the old item. Add inserts at NewStartingIndex, so the
+        /// source must report real indices. Move is a remove at the old index and an insert at the
+        /// new one.
         /// </summary>
         private void ItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -159,14 +160,16 @@ namespace PhantomMvvmToolkit.Control
                 case NotifyCollectionChangedAction.Add:
                 case NotifyCollectionChangedAction.Remove:
                 case NotifyCollectionChangedAction.Replace:
+                case NotifyCollectionChangedAction.Move:
                     if (e.OldItems != null)
                     {
                         foreach (var item in e.OldItems)
                         {
-                            // Cast throws if any child is not a FrameworkElement. BuildNewItem
+                            // Without an index, Cast throws if any child is not a FrameworkElement. BuildNewItem
                             // only ever adds FrameworkElements.
-                            var thisChild =
-                                UxStackPanel.Children.Cast<FrameworkElement>().FirstOrDefault(x => x.DataContext == item);
+                            var thisChild = e.OldStartingIndex >= 0
+                                ? UxStackPanel.Children[e.OldStartingIndex]
+                                : UxStackPanel.Children.Cast<FrameworkElement>().FirstOrDefault(x => Equals(x.DataContext, item));
 
                             if (thisChild != null)
                                 UxStackPanel.Children.Remove(thisChild);
@@ -184,7 +187,7 @@ namespace PhantomMvvmToolkit.Control
                     RebuildChildren();
                     break;
 
-                // Any other action, such as Move, throws instead of being applied.
+                // Any other action throws instead of being applied.
                 default:
                     throw new ArgumentOutOfRangeException();
             }

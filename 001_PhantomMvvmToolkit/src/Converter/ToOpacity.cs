@@ -70,12 +70,12 @@ namespace PhantomMvvmToolkit.Converter
         }
 
         /// <summary>
-        /// Expects a float, since the cast unboxes and throws for a boxed double. Only exactly 1
-        /// maps back to true.
+        /// Takes a float, or the double that an Opacity property holds. Only exactly 1 maps back to
+        /// true.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var source = (float)value;
+            var source = value is double ? (float)(double)value : (float)value;
             if (parameter != null && parameter.ToString().ToLower() == "inverse")
                 source = 1f - source;
 
