@@ -153,7 +153,7 @@ namespace PhantomMvvmToolkit
         public static ThreadSafeEvents ThreadSafeCanExecuteChangedEvents(this IPhantomCommand command, bool onlyRootObject)
         {
             // Reuses the registration already held for the command, so onlyRootObject is ignored
-            // in that case.
+            // in that case. The delay list is locked first too, as in ThreadSafeNotifyEvents.
             ThreadSafeEvents returnValue;
 
             lock (DelayEvents.InDelay)

@@ -95,7 +95,8 @@ namespace PhantomMvvmToolkit
         public static ThreadSafeEvents ThreadSafeNotifyEvents(this IPhantomNotifyPropertyChanged notifyChanged, bool onlyRootObject)
         {
             // Same reuse rule as for delays: an existing scope is returned and the new
-            // onlyRootObject value has no effect.
+            // onlyRootObject value has no effect. The delay list is locked first too, since a getter
+            // read by the walk may raise a report, which takes both locks in that order.
             lock (DelayEvents.InDelay)
             lock (ThreadSafeEvents.InThreadSafe)
             return ThreadSafeEvents.InThreadSafe.Count(x => x.SafeObject == notifyChanged) > 0
