@@ -8,7 +8,7 @@ using Xunit;
 namespace PhantomMvvmToolkit.Tests
 {
     /// <summary>
-    /// Job 12: the value converters.
+    /// The value converters.
     /// </summary>
     public class ConverterTests
     {

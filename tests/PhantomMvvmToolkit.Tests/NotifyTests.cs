@@ -11,7 +11,7 @@ using Xunit;
 namespace PhantomMvvmToolkit.Tests
 {
     /// <summary>
-    /// Jobs 9, 10, 11 and 15: report routing, delays and thread-safe scopes, on the tester's own view
+    /// Report routing, delays and thread-safe scopes, on the tester's own view
     /// models and Examples.
     /// </summary>
     public class NotifyTests

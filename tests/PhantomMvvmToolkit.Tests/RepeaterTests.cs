@@ -11,7 +11,7 @@ using Xunit;
 namespace PhantomMvvmToolkit.Tests
 {
     /// <summary>
-    /// Jobs 13 and 14: the Repeater control, from a caller's XAML, and IDataContextChanged.
+    /// The Repeater control, from a caller's XAML, and IDataContextChanged.
     /// </summary>
     public class RepeaterTests
     {

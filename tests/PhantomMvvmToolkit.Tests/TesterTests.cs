@@ -12,7 +12,7 @@ using Xunit;
 namespace PhantomMvvmToolkit.Tests
 {
     /// <summary>
-    /// Jobs 1 to 8: the tester's App and MainPage, driven through the host's commands.
+    /// The tester's App and MainPage, driven through the host's commands.
     /// </summary>
     public class TesterTests
     {
