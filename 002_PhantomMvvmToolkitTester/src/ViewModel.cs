@@ -408,9 +408,9 @@ namespace PhantomMvvmToolkitTester
 
                     // Execute returns at once and the thread runs on its own; starting again
                     // before it ends runs two writers on the same properties.
-                    Thread thoughtThread = new Thread(threadStart);
+                    Thread updateThread = new Thread(threadStart);
 
-                    thoughtThread.Start();
+                    updateThread.Start();
 
                     break;
 
