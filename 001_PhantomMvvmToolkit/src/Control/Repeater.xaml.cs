@@ -165,8 +165,8 @@ namespace PhantomMvvmToolkit.Control
                     {
                         foreach (var item in e.OldItems)
                         {
-                            // Without an index, Cast throws if any child is not a FrameworkElement. BuildNewItem
-                            // only ever adds FrameworkElements.
+                            // Without an index, Cast throws if any child is not a
+                            // FrameworkElement. BuildNewItem only ever adds FrameworkElements.
                             var thisChild = e.OldStartingIndex >= 0
                                 ? UxStackPanel.Children[e.OldStartingIndex]
                                 : UxStackPanel.Children.Cast<FrameworkElement>().FirstOrDefault(x => Equals(x.DataContext, item));
